@@ -89,7 +89,7 @@ public class AudioController : MonoBehaviour
 
 	public void SetAudioOn(bool enable)
 	{
-		Disabled = enable;
+		Disabled = !enable;
 	}
 
 	public void PlayMusic(AudioTag.AudioTagMusic musicTag)
