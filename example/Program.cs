@@ -73,9 +73,13 @@ public static class Program
 		Console.WriteLine(step);
 		foreach (var s in Sources(audio))
 			Console.WriteLine($"  {s.gameObject.name,-9} clip {s.clip?.name ?? "-",-6} volume {s.volume:0.00}  one-shot {s.oneShot?.name ?? "-",-6} at {s.oneShotVolume:0.00}  {(s.isPlaying ? "playing" : "stopped")}");
-		var mixer = Source(audio, "Music").outputAudioMixerGroup.audioMixer;
-		mixer.GetFloat("MusicVolume", out float music);
-		mixer.GetFloat("EffectsVolume", out float effects);
-		Console.WriteLine($"  mixer MusicVolume {music} dB, EffectsVolume {effects} dB");
+		Console.WriteLine($"  mixer MusicVolume {Mixer(audio, "MusicVolume")} dB, EffectsVolume {Mixer(audio, "EffectsVolume")} dB");
+	}
+
+	// An exposed value of the mixer behind Music's group.
+	public static float Mixer(AudioController audio, string name)
+	{
+		Source(audio, "Music").outputAudioMixerGroup.audioMixer.GetFloat(name, out float value);
+		return value;
 	}
 }

@@ -12,11 +12,7 @@ public class AudioControllerTests
 
 	AudioSource Source(string name) => Program.Source(audio, name);
 
-	float Mixer(string name)
-	{
-		Source("Music").outputAudioMixerGroup.audioMixer.GetFloat(name, out float value);
-		return value;
-	}
+	float Mixer(string name) => Program.Mixer(audio, name);
 
 	[Fact]
 	public void StartSetsInstanceAndClonesSources()
