@@ -58,6 +58,7 @@ public class AudioController : MonoBehaviour
 	AudioSource effectSource;
 	AudioSource[] effectSources;
 	AudioSource[] musicSources;
+	IEnumerator musicFade;
 
 	AudioTag.AudioTagMusic currentMusic;
 
@@ -98,8 +99,10 @@ public class AudioController : MonoBehaviour
 		// value.
 		if (!firstRun && currentMusic == musicTag)
 			return;
-		firstRun = false;
 		var music = GetMusicByTag(musicTag);
+		if (music == null)
+			return;
+		firstRun = false;
 		currentMusic = musicTag;
 		PlayMusic(music);
 	}
@@ -121,7 +124,12 @@ public class AudioController : MonoBehaviour
 
 		next.pitch = music.pitch;
 		next.Play();
-		StartCoroutine(ChangeMusic(next, curr, music.volume));
+		// A fade still running would stop the source that now plays this track.
+		if (musicFade != null)
+			StopCoroutine(musicFade);
+		StartCoroutine(musicFade = ChangeMusic(next, curr, music.volume));
+		// Update no longer changes layers.
+		_volTimer = 0;
 
 	}
 
@@ -131,6 +139,8 @@ public class AudioController : MonoBehaviour
 	/// </summary>
 	public void SwitchMusic(AudioItem music)
 	{
+		if (musicFade != null)
+			StopCoroutine(musicFade);
 		_musicDefaultVolume = music.volume;
 		for (int i = 0; i < musicSources.Length; i++)
 		{
@@ -172,11 +182,12 @@ public class AudioController : MonoBehaviour
 	IEnumerator ChangeMusic(AudioSource nextAudio, AudioSource currentAudio, float targetVol)
 	{
 		float fTimeCounter = 0;
+		float timer = Time.deltaTime;
 		while (!Mathf.Approximately(fTimeCounter, 1))
 		{
-			// Rate 0.85 per second makes the cross-fade last about 1.2 s, in steps at least 0.03 s
-			// apart.
-			fTimeCounter = Mathf.Clamp01(fTimeCounter + Time.deltaTime * .85f);
+			// Rate 0.85 per second of the time a step spans makes the cross-fade last about 1.2 s,
+			// in steps at least 0.03 s apart.
+			fTimeCounter = Mathf.Clamp01(fTimeCounter + timer * .85f);
 			if (currentAudio.isPlaying)
 			{
 				// The outgoing volume is multiplied by (1 - t) each step, so it falls faster than
@@ -185,7 +196,7 @@ public class AudioController : MonoBehaviour
 			}
 
 			nextAudio.volume = targetVol * fTimeCounter;
-			float timer = 0;
+			timer = 0;
 			while (timer <= .03f)
 			{
 				timer += Time.deltaTime;
@@ -200,13 +211,14 @@ public class AudioController : MonoBehaviour
 	static IEnumerator ChangeVolume(AudioSource volAudio, float target)
 	{
 		float fTimeCounter = 0;
+		float timer = Time.deltaTime;
 		while (!Mathf.Approximately(fTimeCounter, 1))
 		{
 			// Rate 5 brings t to 1 in about 0.2 s; lerping from the current volume reaches the
 			// target exactly when t is 1.
-			fTimeCounter = Mathf.Clamp01(fTimeCounter + Time.deltaTime * 5);
+			fTimeCounter = Mathf.Clamp01(fTimeCounter + timer * 5);
 			volAudio.volume = Mathf.Lerp(volAudio.volume, target, fTimeCounter);
-			float timer = 0;
+			timer = 0;
 			while (timer <= .03f)
 			{
 				timer += Time.deltaTime;

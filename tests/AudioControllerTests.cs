@@ -50,6 +50,12 @@ public class AudioControllerTests
 		Program.Run(3);
 		Assert.Contains(Source("Music").clip, audio.MusicItems[1].clips);
 		Assert.Equal((0.6f, true, false), (Source("Music").volume, Source("Music").isPlaying, Source("Music2").isPlaying));
+		// A second request within the fade: the first fade must not stop the new track.
+		audio.PlayMusic(Music.Menu);
+		Program.Run(0.5f);
+		audio.PlayMusic(Music.Game);
+		Program.Run(3);
+		Assert.Equal((0.6f, true, false), (Source("Music").volume, Source("Music").isPlaying, Source("Music2").isPlaying));
 	}
 
 	[Fact]
@@ -57,6 +63,7 @@ public class AudioControllerTests
 	{
 		var item = audio.MusicItems[1];
 		var layers = new[] { Source("Music"), Source("Music2") };
+		audio.PlayMusic(Music.Menu);
 		audio.SwitchMusic(item);
 		Assert.Equal(item.clips, layers.Select(s => s.clip));
 		Assert.All(layers, s => Assert.True(s.isPlaying));
@@ -65,7 +72,14 @@ public class AudioControllerTests
 		// layers change hands with all but certainty.
 		Program.Run(item.clips[0].length - 1.1f + 1);
 		for (int i = 0; i < 6; i++, Program.Run(item.clips[0].length - 0.7f))
-			Assert.Equal(item.volume, Assert.Single(layers, s => s.volume > 0).volume);
+			Assert.Equal(item.volume, Assert.Single(layers, s => s.volume > 0 && s.isPlaying).volume);
+		// Back to a single track: the layers no longer change hands.
+		audio.PlayMusic(Music.Game);
+		for (int i = 0; i < 10; i++)
+		{
+			Program.Run(9);
+			Assert.Equal((0.6f, true), (Source("Music").volume, Source("Music").isPlaying));
+		}
 	}
 
 	[Fact]
