@@ -67,8 +67,7 @@ public class AudioController : MonoBehaviour
 		musicSource = transform.Find("Music").GetComponent<AudioSource>();
 		musicSource.loop = true;
 
-		int count = 2;
-		musicSources = new AudioSource[count];
+		musicSources = new AudioSource[2];
 		musicSources[0] = musicSource;
 		for (int i = 1; i < musicSources.Length; i++)
 		{
@@ -244,9 +243,8 @@ public class AudioController : MonoBehaviour
 			var source = GetFreeSource();
 			source.spatialBlend = 0;
 			source.pitch = effect.pitch;
-			int cl = UnityEngine.Random.Range(0, effect.clips.Length);
 			// An overrideVolume of -1 means the item's own volume is used.
-			source.PlayOneShot(effect.clips[cl], overrideVolume == -1 ? effect.volume : overrideVolume);
+			source.PlayOneShot(effect.clips[UnityEngine.Random.Range(0, effect.clips.Length)], overrideVolume == -1 ? effect.volume : overrideVolume);
 		}
 	}
 
@@ -264,8 +262,7 @@ public class AudioController : MonoBehaviour
 			var source = GetFreeSource();
 			source.spatialBlend = 0;
 			source.pitch = effect.pitch;
-			int cl = UnityEngine.Random.Range(0, effect.clips.Length);
-			source.clip = effect.clips[cl];
+			source.clip = effect.clips[UnityEngine.Random.Range(0, effect.clips.Length)];
 			source.volume = overrideVolume == -1 ? effect.volume : overrideVolume;
 			source.PlayDelayed(delay);
 		}
@@ -280,8 +277,7 @@ public class AudioController : MonoBehaviour
 		{
 			// The caller's source keeps its own spatialBlend and volume.
 			aSource.pitch = effect.pitch;
-			int cl = UnityEngine.Random.Range(0, effect.clips.Length);
-			aSource.PlayOneShot(effect.clips[cl]);
+			aSource.PlayOneShot(effect.clips[UnityEngine.Random.Range(0, effect.clips.Length)]);
 		}
 	}
 
