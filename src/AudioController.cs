@@ -244,7 +244,7 @@ public class AudioController : MonoBehaviour
 			source.spatialBlend = 0;
 			source.pitch = effect.pitch;
 			// An overrideVolume of -1 means the item's own volume is used.
-			source.PlayOneShot(effect.clips[UnityEngine.Random.Range(0, effect.clips.Length)], overrideVolume == -1 ? effect.volume : overrideVolume);
+			source.PlayOneShot(GetClip(effect), overrideVolume == -1 ? effect.volume : overrideVolume);
 		}
 	}
 
@@ -262,7 +262,7 @@ public class AudioController : MonoBehaviour
 			var source = GetFreeSource();
 			source.spatialBlend = 0;
 			source.pitch = effect.pitch;
-			source.clip = effect.clips[UnityEngine.Random.Range(0, effect.clips.Length)];
+			source.clip = GetClip(effect);
 			source.volume = overrideVolume == -1 ? effect.volume : overrideVolume;
 			source.PlayDelayed(delay);
 		}
@@ -277,7 +277,7 @@ public class AudioController : MonoBehaviour
 		{
 			// The caller's source keeps its own spatialBlend and volume.
 			aSource.pitch = effect.pitch;
-			aSource.PlayOneShot(effect.clips[UnityEngine.Random.Range(0, effect.clips.Length)]);
+			aSource.PlayOneShot(GetClip(effect));
 		}
 	}
 
